@@ -1,7 +1,6 @@
 using Zenmedex.Dialogs;
 using Zenmedex.objects_classes;
 using Zenmedex.Utilities;
-using Zenmedex.WND_FittingEdit;
 using Zenmedex.WND_FunctionGen;
 using Zenmedex.WND_PreviewPlayback;
 using System;

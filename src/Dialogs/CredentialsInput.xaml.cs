@@ -1,4 +1,3 @@
-using Zenmedex.Repos;
 using System.Windows;
 using System.Windows.Input;
 
