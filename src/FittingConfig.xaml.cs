@@ -25,6 +25,7 @@ namespace Zenmedex
         public FittingConfig()
         {
             VM = GlobalSettings.viewModel;
+            VM.Sel_Fitting = null; //Page_init selects one: a fitting left selected would reach the handlers before the controls exist
             DataContext = VM;
             InitializeComponent();
             Page_init();
@@ -196,7 +197,7 @@ namespace Zenmedex
                     {
                         int s = fd.DMXStart; int l = fd.DMXFootprint;
                         for (int i  = s - 1;i < s - 1 + l; i++)
-                            CurrentStep.RawChVals[i] = 0;
+                            CurrentStep.RawChVals[i + 512 * (fd.DMXUniverse - 1)] = 0;
                     }
 
                 int ind = VM.List_Fittings.IndexOf(VM.Sel_Fitting);
@@ -378,12 +379,12 @@ namespace Zenmedex
             if (VM.Sel_Fitting.DMXUniverse == 1)
             {
                 DMXGrid2.DelBlock(VM.Sel_Fitting.UID);
-                DMXGrid1.AddBlock(VM.Sel_Fitting.DMXStart, VM.Sel_Fitting.DMXFootprint, VM.Sel_Fitting.UID);
+                DMXGrid1.modifyBlock(VM.Sel_Fitting.DMXStart, VM.Sel_Fitting.DMXFootprint, VM.Sel_Fitting.UID);
             }
             else
             {
                 DMXGrid1.DelBlock(VM.Sel_Fitting.UID);
-                DMXGrid2.AddBlock(VM.Sel_Fitting.DMXStart, VM.Sel_Fitting.DMXFootprint, VM.Sel_Fitting.UID);
+                DMXGrid2.modifyBlock(VM.Sel_Fitting.DMXStart, VM.Sel_Fitting.DMXFootprint, VM.Sel_Fitting.UID);
             }
         }
 
@@ -391,6 +392,10 @@ namespace Zenmedex
         {
             if (VM.Sel_Fitting == null)
                 return;
+            tb_DMXFootprint.IsEnabled = cb_ChannelConfig.SelectedIndex == 4;
+            if (VM.Sel_Fitting.ChConfig_ID == cb_ChannelConfig.SelectedIndex)
+                return; //the combo shows the fitting's own config (a fitting was selected): keep its footprint and names
+            VM.Sel_Fitting.ChConfig_ID = cb_ChannelConfig.SelectedIndex;
 
             switch (cb_ChannelConfig.SelectedIndex)
             {

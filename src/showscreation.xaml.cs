@@ -41,7 +41,6 @@ namespace Zenmedex
             {
                 this.cb_showPriority.Items.Add(i.ToString());
             }
-            VM.ShowPriority_selIdx = 0;
 
             this.LoadingDisp.Visibility = Visibility.Collapsed;
 

@@ -130,6 +130,7 @@ namespace Zenmedex.Dialogs
             //after we find an the dataidx of the new data string
             //it will most likely change from original loaction. the difference is 
             //from the length of the ShowID field
+            int oldDataIdx = show.StepDataIdx; //exportShowToArbiterShow wrote the step data at exactly this index
             show.StepDataIdx += newID.ToString().Length - show.showID.ToString().Length;
 
             string sDataInfo = "$" + show.showName;
@@ -146,7 +147,7 @@ namespace Zenmedex.Dialogs
             byte[] buf_Header = System.Text.Encoding.ASCII.GetBytes(sHeader + sDataInfo);
             bw.Write(buf_Header);
 
-            bw.Write(AllData, show.StepDataIdx+1, AllData.Length - show.StepDataIdx-1);
+            bw.Write(AllData, oldDataIdx, AllData.Length - oldDataIdx);
             fstream.Close();
         }
 
