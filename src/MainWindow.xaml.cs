@@ -75,8 +75,11 @@ namespace Zenmedex
                 return;
             }
             GlobalSettings.projectFile = projectFile;
-            GlobalSettings.ProjectDeviceLogin = projectFile.ProjectDeviceLogin;
-            GlobalSettings.ProjectDevicePassword = projectFile.ProjectDevicePassword;
+            if (projectFile.ProjectDeviceLogin != "")   // a project saved without a login keeps the one in use
+            {
+                GlobalSettings.ProjectDeviceLogin = projectFile.ProjectDeviceLogin;
+                GlobalSettings.ProjectDevicePassword = projectFile.ProjectDevicePassword;
+            }
             LoadProject();
         }
 
@@ -85,6 +88,11 @@ namespace Zenmedex
         /// </summary>
         private void LoadProject()
         {
+            // the old project's preview and function generator windows close first: they hold its map and wave rows
+            foreach (Window window in Application.Current.Windows)
+                if (window is WND_PreviewPlayback.PreviewPlayback || window is WND_FunctionGen.FunctionGen)
+                    window.Close();
+
             ViewModel VM = GlobalSettings.viewModel;
             VM.List_Steps_selIdx = -1;
             VM.List_Shows_selIdx = -1;
@@ -94,11 +102,20 @@ namespace Zenmedex
             VM.list_Shows.Clear();
             foreach (Show show in GlobalSettings.projectFile.shows)
                 VM.list_Shows.Add(show);
+            // the Shows page selects show 1 and sets its DMX range from isEnabled: make that show 1's own
+            if (VM.list_Shows.Count > 0)
+                foreach (FittingDetails fitting in VM.List_Fittings)
+                    fitting.isEnabled = VM.list_Shows[0].IsFittingEnabled(fitting.UID);
             VM.TabEnable_ShowCreation = VM.List_Fittings.Count > 0;
 
             // the old ShowsCreation's live view would outlive the page that stops it
             if (GlobalSettings.UDP_liveView.IP_address != null)
                 GlobalSettings.UDP_liveView.stop();
+
+            // the old pages let go of the ViewModel, or the old Shows page takes the new one's fitting controls
+            foreach (FrameworkElement page in new FrameworkElement[] { homePage, fittingConfig, showsCreation, showUpload })
+                if (page != null)
+                    page.DataContext = null;
 
             homePage = new HomePage.HomePage();
             fittingConfig = new FittingConfig();
@@ -145,22 +162,22 @@ namespace Zenmedex
             uc_StatusConnection.setConnOk(manualConnect.ip);
             txtb_ConnectedDevice.Text = GlobalSettings.ConnectedDevice.ToString();
 
-            if (GlobalSettings.ProjectDeviceLogin == "")
+            // asked at each Connect, so a mistyped login can be corrected; Cancel keeps the current one
+            CredentialsInput credentialsInput = new CredentialsInput();
+            credentialsInput.Owner = this;
+            credentialsInput.tb_UsernameEntry.Text = GlobalSettings.ProjectDeviceLogin;
+            credentialsInput.ShowDialog();
+            if (!credentialsInput.canceled)
             {
-                CredentialsInput credentialsInput = new CredentialsInput();
-                credentialsInput.Owner = this;
-                credentialsInput.ShowDialog();
-                if (!credentialsInput.canceled)
-                {
-                    GlobalSettings.ProjectDeviceLogin = credentialsInput.UserName;
-                    GlobalSettings.ProjectDevicePassword = credentialsInput.Password;
-                }
+                GlobalSettings.ProjectDeviceLogin = credentialsInput.UserName;
+                GlobalSettings.ProjectDevicePassword = credentialsInput.Password;
             }
         }
 
         private void uc_StatusConnection_ConnectionTimeout(object sender, EventArgs e)
         {
             GlobalSettings.ArbiterDeviceConnected = false;
+            GlobalSettings.UDP_liveView.stop();
             GlobalSettings.UDP_liveView.IP_address = null;
             uc_StatusConnection.setConnNotOk();
             txtb_ConnectedDevice.Text = "";

@@ -281,7 +281,7 @@ namespace Zenmedex
             ShowStep newStep = new ShowStep(newshow.DmxFootprint, 0);
             newStep.setFade(1);
             newStep.setWait(1);
-            newshow.showSteps = new ObservableCollection<ShowStep>();
+            newshow.showSteps = new ObservableCollection<ShowStep> { newStep };
             VM.list_Shows.Add(newshow);
             VM.List_Shows_selIdx = VM.list_Shows.Count - 1;
             VM.List_Steps_selIdx = 0;
@@ -513,7 +513,7 @@ namespace Zenmedex
                 return;
             }
             int stepi = VM.List_Steps_selIdx;
-            if (stepi < VM.list_Steps.Count - 1)
+            if (stepi >= 0 && stepi < VM.list_Steps.Count - 1)
             {
                 ShowStep temp = VM.List_Sel_Show.showSteps[stepi + 1];
                 VM.List_Sel_Show.showSteps[stepi + 1] = VM.List_Sel_Show.showSteps[stepi];
@@ -791,6 +791,15 @@ namespace Zenmedex
                 VM.list_Shows[VM.List_Shows_selIdx].showSteps.Insert(itemIter, step);
                 itemIter++;
             }
+
+            //reset the ids
+            int stepIdx = 0;
+            foreach (ShowStep step2 in VM.List_Sel_Show.showSteps)
+            {
+                step2.setStepIdx(stepIdx);
+                stepIdx++;
+            }
+            lstbx_steps.Items.Refresh();
         }
         #endregion
 
@@ -965,6 +974,7 @@ namespace Zenmedex
             tb_showID.IsEnabled = bl;
             cb_showType.IsEnabled = bl;
             cb_showPriority.IsEnabled = bl;
+            btnRefresh.IsEnabled = bl;
         }
 
         private void EnableStepDetailsFields(bool bl)

@@ -86,7 +86,13 @@ namespace Zenmedex.Dialogs
                 NetFTP ftpClient = new NetFTP(GlobalSettings.ConnectedDevice.ipAddress);
                 ftpClient.setCurrentDir("shows/");
                 ftpClient.setCreds(GlobalSettings.ProjectDeviceLogin, GlobalSettings.ProjectDevicePassword);
-                ftpClient.upload(_VM.ShowDir + "\\temp\\", sTempShowFileName);
+                string ftpError = ftpClient.upload(_VM.ShowDir + "\\temp\\", sTempShowFileName);
+                if (ftpError != null)
+                {
+                    Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+                    InfoMessage.Show("FTP:" + ftpError, "Error");
+                    return;
+                }
 
                 InfoMessage.Show("Show uploaded with ID:" + _nextFreeShowID.ToString(), "Info");
                 System.IO.File.Delete(sShowLocTemp);
@@ -103,7 +109,13 @@ namespace Zenmedex.Dialogs
                 NetFTP ftpClient = new NetFTP(GlobalSettings.ConnectedDevice.ipAddress);
                 ftpClient.setCurrentDir("shows/");
                 ftpClient.setCreds(GlobalSettings.ProjectDeviceLogin, GlobalSettings.ProjectDevicePassword);
-                ftpClient.upload(_VM.ShowDir + "\\", sShowFileName);
+                string ftpError = ftpClient.upload(_VM.ShowDir + "\\", sShowFileName);
+                if (ftpError != null)
+                {
+                    Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+                    InfoMessage.Show("FTP:" + ftpError, "Error");
+                    return;
+                }
 
                 ShowFileInfo finfo = new ShowFileInfo();
                 finfo.Name = _VM.ShowSelected.showID.ToString() + "-" + _VM.ShowSelected.showName;
@@ -209,7 +221,12 @@ namespace Zenmedex.Dialogs
             NetFTP ftpClient = new NetFTP(GlobalSettings.ConnectedDevice.ipAddress);
             ftpClient.setCurrentDir("shows/");
             ftpClient.setCreds(GlobalSettings.ProjectDeviceLogin, GlobalSettings.ProjectDevicePassword);
-            ftpClient.upload(_VM.ShowDir + "\\", sShowFileName);
+            string ftpError = ftpClient.upload(_VM.ShowDir + "\\", sShowFileName);
+            if (ftpError != null)
+            {
+                InfoMessage.Show("FTP:" + ftpError, "Error");
+                return;
+            }
 
             foreach (ShowFileInfo fInfo in _VM.ArbiterStoredShows)
             {

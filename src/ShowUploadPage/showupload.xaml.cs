@@ -183,7 +183,12 @@ namespace Zenmedex.ShowUploadPage
             NetFTP ftp = new NetFTP(GlobalSettings.ConnectedDevice.ipAddress);
             ftp.setCurrentDir("shows/");
             ftp.setCreds(GlobalSettings.ProjectDeviceLogin, GlobalSettings.ProjectDevicePassword);
-            ftp.Delete(filename);
+            string ftpError = ftp.Delete(filename);
+            if (ftpError != null)
+            {
+                InfoMessage.Show("FTP:" + ftpError, "Error", false);
+                return;
+            }
 
             refreshDeviceShowList();
         }
@@ -216,7 +221,12 @@ namespace Zenmedex.ShowUploadPage
             NetFTP ftp = new NetFTP(GlobalSettings.ConnectedDevice.ipAddress);
             ftp.setCurrentDir("shows/");
             ftp.setCreds(GlobalSettings.ProjectDeviceLogin, GlobalSettings.ProjectDevicePassword);
-            ftp.upload(GlobalSettings.ProjectPath + "/showExport/", filename);
+            string ftpError = ftp.upload(GlobalSettings.ProjectPath + "/showExport/", filename);
+            if (ftpError != null)
+            {
+                InfoMessage.Show("FTP:" + ftpError, "Error", false);
+                return;
+            }
             refreshDeviceShowList();
         }
 

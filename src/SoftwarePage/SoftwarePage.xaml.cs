@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using Zenmedex.Dialogs;
 using Zenmedex.Utilities;
 using Microsoft.Win32;
 using System.IO;
@@ -53,11 +54,18 @@ namespace Zenmedex.SoftwarePage
             NetFTP net = new NetFTP (GlobalSettings.ConnectedDevice.ipAddress);
             net.setCurrentDir("/FIRMWARE/");
             net.setCreds(GlobalSettings.ProjectDeviceLogin, GlobalSettings.ProjectDevicePassword);
-            net.upload(fileInfo.DirectoryName + "\\", fileInfo.Name);
+            string ftpError = net.upload(fileInfo.DirectoryName + "\\", fileInfo.Name);
+            if (ftpError != null)
+            {
+                InfoMessage.Show("FTP:" + ftpError, "Error", false);
+                return;
+            }
 
             if (string.IsNullOrEmpty(BinInfoLocation)) return;
             FileInfo infoFileInfo = new FileInfo(BinInfoLocation);
-            net.upload(infoFileInfo.DirectoryName + "\\", infoFileInfo.Name);
+            ftpError = net.upload(infoFileInfo.DirectoryName + "\\", infoFileInfo.Name);
+            if (ftpError != null)
+                InfoMessage.Show("FTP:" + ftpError, "Error", false);
 
         }
 

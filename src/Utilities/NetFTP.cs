@@ -6,7 +6,7 @@ using System.Net;
 namespace Zenmedex.Utilities
 {
     /// <summary>
-    ///     FTP to the Arbiter's SD card; errors come back as the WebException of FtpWebRequest
+    ///     FTP to the Arbiter's SD card; upload and Delete give null when done, else the message of FtpWebRequest's WebException
     /// </summary>
     public class NetFTP
     {
@@ -31,18 +31,34 @@ namespace Zenmedex.Utilities
         }
 
         //stores localFolder + fileName in the current folder under the same name
-        public void upload(string localFolder, string fileName)
+        public string upload(string localFolder, string fileName)
         {
             byte[] data = File.ReadAllBytes(localFolder + fileName);
             FtpWebRequest request = makeRequest(fileName, WebRequestMethods.Ftp.UploadFile);
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(data, 0, data.Length);
-            request.GetResponse().Close();
+            try
+            {
+                using (Stream stream = request.GetRequestStream())
+                    stream.Write(data, 0, data.Length);
+                request.GetResponse().Close();
+            }
+            catch (WebException webEx)
+            {
+                return webEx.Message;
+            }
+            return null;
         }
 
-        public void Delete(string fileName)
+        public string Delete(string fileName)
         {
-            makeRequest(fileName, WebRequestMethods.Ftp.DeleteFile).GetResponse().Close();
+            try
+            {
+                makeRequest(fileName, WebRequestMethods.Ftp.DeleteFile).GetResponse().Close();
+            }
+            catch (WebException webEx)
+            {
+                return webEx.Message;
+            }
+            return null;
         }
 
         private FtpWebRequest makeRequest(string fileName, string method)

@@ -134,7 +134,7 @@ namespace Zenmedex.Utilities
             else if (mode == Modes.Playback)
             {
                 Show show = selectedShow;
-                if (show == null || show.showSteps.Count == 0)   // a new show has no step yet
+                if (show == null || show.showSteps == null || show.showSteps.Count == 0)   // no step yet, or the show deleted
                     return;
                 if (playStep >= show.showSteps.Count)            // steps deleted while playing
                 {

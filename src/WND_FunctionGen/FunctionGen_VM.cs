@@ -88,6 +88,19 @@ namespace Zenmedex.WND_FunctionGen
             set { SetProperty(ref _WavesParamsList, value); }
         }
 
+        // every wave row's ControlType: true drives a channel through the row's math (1), false the picked colour (0)
+        private bool _ChannelWaves;
+        public bool ChannelWaves
+        {
+            get { return _ChannelWaves; }
+            set
+            {
+                SetProperty(ref _ChannelWaves, value);
+                foreach (WaveFormParams row in WavesParamsList)
+                    row.ControlType = value ? 1 : 0;
+            }
+        }
+
 
         private string _StepLength;
         public string StepLength

@@ -82,6 +82,7 @@ namespace Zenmedex.WND_FunctionGen
                 wave.ControlType = XmlConvert.ToInt32(node.GetAttribute("ControlType"));
                 wave.Math = node.GetAttribute("Math");
             }
+            vm.ChannelWaves = vm.WavesParamsList[0].ControlType == 1;   // the window's one mode control shows the preset's
         }
     }
 }

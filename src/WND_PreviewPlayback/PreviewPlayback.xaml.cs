@@ -25,6 +25,8 @@ namespace Zenmedex.WND_PreviewPlayback
         public PreviewPlayback()
         {
             InitializeComponent();
+            // the project holds the map's own nodes (as it does the image's), so SaveProject writes the positions shown
+            GlobalSettings.projectFile.fittingMapNodes = new List<MapNode>(GlobalSettings.PP_VM.fittingNodes);
             sl_ImageOpacity.Value = GlobalSettings.projectFile.ProjectPreview_BackgroundImageNode.Opacity;
 
             _playTimer = new DispatcherTimer();
@@ -102,6 +104,13 @@ namespace Zenmedex.WND_PreviewPlayback
 
         private void playTimer_Tick(object sender, EventArgs e)
         {
+            if (_playShow.showSteps == null || _playShow.showSteps.Count == 0)   // show deleted, or its steps
+                return;
+            if (_stepIdx >= _playShow.showSteps.Count)                            // steps deleted while playing
+            {
+                _stepIdx = 0;
+                _tick = 0;
+            }
             UDP_Liveview.NextFrame(_playShow, ref _stepIdx, ref _tick);
             SetFittingColours(UDP_Liveview.PlaybackFrame(_playShow, _stepIdx, _tick));
         }
@@ -135,18 +144,10 @@ namespace Zenmedex.WND_PreviewPlayback
             fittingMap.SetBackgroundImageOpacity(sl_ImageOpacity.Value);
         }
 
-        //==================================================================
-        //Keep the map in the project file, so SaveProject writes it
-        //==================================================================
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             _playTimer.Stop();
             GlobalSettings.viewModel.PropertyChanged -= viewModel_PropertyChanged;
-
-            List<MapNode> nodes = new List<MapNode>();
-            foreach (MapNode node in GlobalSettings.PP_VM.fittingNodes)
-                nodes.Add(new MapNode { UID = node.UID, X = node.X, Y = node.Y, Width = node.Width, Height = node.Height });
-            GlobalSettings.projectFile.fittingMapNodes = nodes;
         }
 
         private void TitleBar_MouseDown(object sender, MouseButtonEventArgs e)

@@ -107,7 +107,7 @@ namespace Zenmedex.objects_classes
 
             ChannelNameList = new ObservableCollection<ChannelNameInfo>();
             foreach (ChannelNameInfo ch in fittingDetails.ChannelNameList)
-                ChannelNameList.Add(ch);         
+                ChannelNameList.Add(new ChannelNameInfo { Name = ch.Name, ID = ch.ID });
 
             Name = fittingDetails.Name;
             NameID = Name + " (ID:" + this.UID + ")";

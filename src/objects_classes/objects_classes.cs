@@ -82,6 +82,7 @@ namespace Zenmedex.objects_classes
             }
             foreach (int i in show.EnabledFittings)
                 EnabledFittings.Add(i);
+            EnabledDMXChannel = (bool[])show.EnabledDMXChannel.Clone();
         }
 
         public List<int> GetEnabledFittingsList()
@@ -310,7 +311,7 @@ namespace Zenmedex.objects_classes
             }
             fadeSec = fade_sec;
             StepDisplayName = step.ToString() + ": " + StepName + " Hold: " + waitSec.ToString() + "s Fade: " + fadeSec.ToString() + "s";
-            int RawFade = (int)(fade_sec / 0.025);
+            int RawFade = (int)Math.Round(fade_sec / 0.025);
             if (RawFade < 0)
                 RawFade = 0;
             if (RawFade > 65535)
@@ -336,7 +337,7 @@ namespace Zenmedex.objects_classes
             }
             waitSec = wait_sec;
             StepDisplayName = step.ToString() + ": " + StepName + " Hold: " + waitSec.ToString() + "s Fade: " + fadeSec.ToString() + "s";
-            int RawWait = (int)(wait_sec / 0.025);
+            int RawWait = (int)Math.Round(wait_sec / 0.025);
             if (RawWait < 0)
                 RawWait = 0;
             if (RawWait > 65535)

@@ -181,14 +181,27 @@ namespace Zenmedex.Tests
             Assert.Equal(reboots + 1, device.Device.RebootCount);
         }
 
+        // the pages show "FTP:" + the message and go on
         [Fact]
-        public void WrongPassword_GivesFtpError()
+        public void WrongPassword_GivesFtpErrorMessage()
         {
             Show show = NewShow(30, "Lustrous Glitz");
             show.exportShowToArbiterShow(projectPath);
-            WebException ex = Assert.Throws<WebException>(() => Ftp("shows/", "wrong").upload(projectPath + "\\showExport\\", "30.ns"));
-            Assert.Equal(FtpStatusCode.NotLoggedIn, ((FtpWebResponse)ex.Response).StatusCode);
+            Assert.Contains("530", Ftp("shows/", "wrong").upload(projectPath + "\\showExport\\", "30.ns"));
             Assert.False(File.Exists(Path.Combine(device.Folder, "shows", "30.ns")));
+            Assert.Contains("550", Ftp("shows/").Delete("30.ns"));   // no such show
+        }
+
+        // ShowsCreation.mi_showCpy_Click, then ShowUpload.btn_transfer_Click's export
+        [Fact]
+        public void CopiedShow_ExportsTheSameStepData()
+        {
+            Show show = NewShow(31, "Flashy Beams");
+            show.exportShowToArbiterShow(projectPath);
+            byte[] original = File.ReadAllBytes(projectPath + "\\showExport\\31.ns");
+            new Show(show).exportShowToArbiterShow(projectPath);
+            byte[] copy = File.ReadAllBytes(projectPath + "\\showExport\\31.ns");
+            Assert.Equal(original.Skip(original.Length - 18), copy.Skip(copy.Length - 18));
         }
 
         // CustomShowUpload.btn_SelectFolder_Click

@@ -39,6 +39,18 @@ namespace Zenmedex.Tests
             Assert.Equal(new[] { "Dimmer", "CH:2" }, fitting.ChannelNameList.Select(ch => ch.Name));
         }
 
+        // FittingConfig.menu_Copy_Click
+        [Fact]
+        public void RenamingACopiedFittingsChannel_LeavesTheOriginalsName()
+        {
+            FittingDetails fitting = new FittingDetails(1);
+            fitting.ChannelNameList[0].Name = "Dimmer";
+            FittingDetails copy = new FittingDetails(fitting, 2);
+            copy.ChannelNameList[0].Name = "Red";
+            Assert.Equal("Dimmer", fitting.ChannelNameList[0].Name);
+            Assert.Equal(fitting.ChannelNameList[0].ID, copy.ChannelNameList[0].ID);
+        }
+
         [Fact]
         public void ShowStep_HoldAndFade_StopAt1500s_AndCountIn25msTicks()
         {
@@ -47,6 +59,10 @@ namespace Zenmedex.Tests
             step.setFade(0.5);
             Assert.Equal(100, step.RawWaitTime);
             Assert.Equal(20, step.RawFadeTime);
+            step.setWait(0.3);   // the nearest tick, as numberFadeWaitInputCheck rounds: 12, not 11
+            step.setFade(0.3);
+            Assert.Equal(12, step.RawWaitTime);
+            Assert.Equal(12, step.RawFadeTime);
 
             step.setWait(2000);
             step.setFade(1501);

@@ -81,6 +81,39 @@ namespace Zenmedex.Tests
             Assert.Equal(new[] { 0, 1, 2, 0 }, steps.GetRange(0, 4));
         }
 
+        // ShowsCreation.mi_DelShow_Click while the live view plays the show
+        [Fact]
+        public void Playback_ShowStepsSetToNull_SendsNothing_ThenGoesOn()
+        {
+            Show show = new Show();
+            show.showSteps.Add(Step(0, 77, 0, 1));
+            using (UdpClient device = new UdpClient(new IPEndPoint(IPAddress.Loopback, UDP_Liveview.Port)))
+            {
+                device.Client.ReceiveTimeout = 5000;
+                IPEndPoint from = null;
+                UDP_Liveview live = new UDP_Liveview { IP_address = IPAddress.Loopback, selectedShow = show };
+                live.start();
+                live.StartPlayback();
+                try
+                {
+                    Assert.Equal(77, device.Receive(ref from)[0]);
+                    show.showSteps = null;
+                    Thread.Sleep(100);
+                    while (device.Available > 0)   // frames sent before
+                        device.Receive(ref from);
+                    Thread.Sleep(200);
+                    Assert.Equal(0, device.Available);
+
+                    show.showSteps = new System.Collections.ObjectModel.ObservableCollection<ShowStep> { Step(0, 99, 0, 1) };
+                    Assert.Equal(99, device.Receive(ref from)[0]);   // the frame thread lives on
+                }
+                finally
+                {
+                    live.stop();
+                }
+            }
+        }
+
         [Fact]
         public void HalfWayThroughAFade_ValuesLieHalfWayBetweenTheSteps()
         {
