@@ -251,7 +251,9 @@ namespace Zenmedex
                 color.G = (byte)slider_values[1];
                 color.B = (byte)slider_values[2];
                 color.A = (byte)255;
+                cp_rgbColourPicker.SelectedColorChanged -= cp_rgbColourPicker_SelectedColorChanged;
                 cp_rgbColourPicker.SelectedColor = color;
+                cp_rgbColourPicker.SelectedColorChanged += cp_rgbColourPicker_SelectedColorChanged;
             }
 
             if (FittingControlSliderChanged != null)

@@ -184,6 +184,8 @@ namespace Zenmedex
                 }
 
                 //set nothing on screen text 
+                foreach (TextBlock notice in grd_main.Children.OfType<TextBlock>().ToList())
+                    grd_main.Children.Remove(notice);
                 if (sortedFittingList.Count == 0)
                 {
                     var error_message = new TextBlock();
@@ -193,6 +195,8 @@ namespace Zenmedex
                     error_message.FontSize = 20;
                     error_message.Foreground = Brushes.White;
                     error_message.Margin = new Thickness(80, 0, 0, 0);
+                    Grid.SetColumn(error_message, 2);
+                    grd_main.Children.Add(error_message);
                 }
 
                 if (VM.List_Steps_selIdx < 0)
@@ -228,7 +232,7 @@ namespace Zenmedex
             VM.FittingControls = uC_FittingControls;
             Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
             {
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
                 RefreshStepFieldsAndSliders();
             }), DispatcherPriority.Loaded);
         }
@@ -304,7 +308,7 @@ namespace Zenmedex
             Show newshow = new Show(VM.List_Sel_Show);
             VM.list_Shows.Add(newshow);
             ResetShowIdList();
-            VM.List_Shows_selIdx++;
+            VM.List_Shows_selIdx = VM.list_Shows.Count - 1;
             VM.List_Steps_selIdx = 0;
         }
 
@@ -428,7 +432,7 @@ namespace Zenmedex
             {
                 return;
             }
-            if (VM.List_Sel_Show.showSteps.Count == 0) //dont delete the last step
+            if (lstbx_steps.SelectedItems.Count >= VM.List_Sel_Show.showSteps.Count) //dont delete the last step
             {
                 InfoMessage.Show("Shows need atleast one step!", "Error");
                 return;

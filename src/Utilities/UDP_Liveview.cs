@@ -143,8 +143,15 @@ namespace Zenmedex.Utilities
                 }
                 if (playTick == 0)
                     RaiseStepChanged(playStep);
-                frame = PlaybackFrame(show, playStep, playTick);
-                NextFrame(show, ref playStep, ref playTick);
+                try
+                {
+                    frame = PlaybackFrame(show, playStep, playTick);
+                    NextFrame(show, ref playStep, ref playTick);
+                }
+                catch (Exception e) when (e is ArgumentOutOfRangeException || e is DivideByZeroException || e is NullReferenceException)
+                {
+                    return;   // steps deleted on the UI thread after the check: the next frame checks again
+                }
             }
             if (frame == null)
                 return;

@@ -212,7 +212,7 @@ namespace Zenmedex.WND_FunctionGen
             }
             CollectionViewSource.GetDefaultView(show.showSteps).Refresh(); // the step list shows the new numbers
 
-            // ShowLengthSeconds writes its text into the ShowLength field: show it here and keep the input
+            // ShowLengthSeconds writes its text into ShowLength: show it here and keep the input
             string showLengthInput = FG_VM.ShowLength;
             FG_VM.ShowLengthSeconds = numSamples * stepLength;
             tbk_GeneratedLength.Text = "Generated: " + FG_VM.ShowLength;

@@ -125,7 +125,7 @@ namespace Zenmedex.WND_FunctionGen
 
                 double secs = value - (hrs * 3600) - (mins * 60);
 
-                _ShowLength = hrs + " hrs " + mins + " mins " + Math.Round(secs, 3) + " secs";
+                ShowLength = hrs + " hrs " + mins + " mins " + Math.Round(secs, 3) + " secs";
             }
         }
 

@@ -189,7 +189,7 @@ namespace Zenmedex.objects_classes
             if (!File.Exists(FileLoc))
                 return;
 
-            StreamReader sr = new StreamReader(FileLoc);
+            using StreamReader sr = new StreamReader(FileLoc);
             sr.ReadLine(); sr.ReadLine();//skip header
             string HeaderLine = sr.ReadLine();
             string[] Header = HeaderLine.Split("$");

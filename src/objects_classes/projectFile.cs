@@ -62,9 +62,10 @@ namespace Zenmedex.objects_classes
                 projectOpen_FittingMapNodesToXML();
                 projectOpen_FittingMapImageToXML();
             }
-            catch (ProjectFileErrorException e)
+            catch (Exception e) when (e is ProjectFileErrorException || e is FormatException || e is OverflowException)
             {
                 MessageBox.Show("Project File Corrupted\n Contact Soldalin Technologies for support\n\n" + e.Message, "Error");
+                throw new ProjectFileErrorException("Project File Corrupted", e);
             }
         }
 

@@ -216,6 +216,7 @@ namespace Zenmedex.Tests
             show.importArbiterShow(file);
             Assert.Equal(("Sparkly Eclipse", 44, 5, (int)Show.showTypes.TRANSPARENT), (show.showName, show.showID, show.DmxFootprint, show.showType));
             Assert.Equal(File.ReadAllBytes(file).Length - 2 * (5 + 4), show.StepDataIdx);
+            File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();   // the import let go of the file
         }
     }
 }

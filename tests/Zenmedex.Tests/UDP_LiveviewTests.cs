@@ -114,6 +114,43 @@ namespace Zenmedex.Tests
             }
         }
 
+        // ShowsCreation.mi_delStep_Click on the UI thread just as the frame thread begins the last step
+        [Fact]
+        public void Playback_LastStepDeletedAsItBegins_GoesOnFromStep0()
+        {
+            Show show = new Show();
+            for (int i = 0; i < 3; i++)
+                show.showSteps.Add(Step(i, (byte)(50 * i), 0, 0.025));
+
+            List<int> steps = new List<int>();
+            using (UdpClient device = new UdpClient(new IPEndPoint(IPAddress.Loopback, UDP_Liveview.Port)))
+            {
+                SynchronizationContext.SetSynchronizationContext(null);   // the handler runs between the frame thread's check and its read
+                UDP_Liveview live = new UDP_Liveview { IP_address = IPAddress.Loopback, selectedShow = show };
+                live.StepChanged += (sender, e) =>
+                {
+                    lock (steps)
+                    {
+                        steps.Add(e.currStep);
+                        if (e.currStep == 2)
+                            show.showSteps.RemoveAt(2);
+                    }
+                };
+                live.start();
+                live.StartPlayback();
+                Stopwatch waited = Stopwatch.StartNew();
+                while (waited.ElapsedMilliseconds < 10000)
+                {
+                    lock (steps)
+                        if (steps.Count >= 5)
+                            break;
+                    Thread.Sleep(20);
+                }
+                live.stop();
+            }
+            Assert.Equal(new[] { 0, 1, 2, 0, 1 }, steps.GetRange(0, 5));
+        }
+
         [Fact]
         public void HalfWayThroughAFade_ValuesLieHalfWayBetweenTheSteps()
         {

@@ -235,7 +235,7 @@ namespace Zenmedex.WND_FunctionGen.User_Controls
             TextBox obj = (TextBox)sender;
             TextCompositionEventArgs ev = (TextCompositionEventArgs)e;  // cast to TextCompositionEventArgs
             double result = 0;
-            if (double.TryParse(obj.Text + ev.Text, out result) == false) { e.Handled = true; return; }
+            if (double.TryParse(obj.Text.Remove(obj.SelectionStart, obj.SelectionLength) + ev.Text, out result) == false) { e.Handled = true; return; }
         }
 
         private void NumWavesValue_KeyUp(object sender, KeyEventArgs e)
@@ -247,7 +247,7 @@ namespace Zenmedex.WND_FunctionGen.User_Controls
             }
             else if (e.Key == Key.Down)
             {
-                NumWaves -= 1;
+                if(NumWaves > 0) { NumWaves -= 1; }
                 this.paramChanged(this, e);
             }
         }
@@ -274,7 +274,7 @@ namespace Zenmedex.WND_FunctionGen.User_Controls
             TextBox obj = (TextBox)sender;
             TextCompositionEventArgs ev = (TextCompositionEventArgs)e;  // cast to TextCompositionEventArgs
             double result = 0;
-            if (double.TryParse(obj.Text + ev.Text, out result) == false) { e.Handled = true; return; }
+            if (double.TryParse(obj.Text.Remove(obj.SelectionStart, obj.SelectionLength) + ev.Text, out result) == false) { e.Handled = true; return; }
         }
 
         private void WaveLengthValue_KeyUp(object sender, KeyEventArgs e)
@@ -313,7 +313,7 @@ namespace Zenmedex.WND_FunctionGen.User_Controls
             TextBox obj = (TextBox)sender;
             TextCompositionEventArgs ev = (TextCompositionEventArgs)e;  // cast to TextCompositionEventArgs
             double result = 0;
-            if (double.TryParse(obj.Text + ev.Text, out result) == false) { if(ev.Text != "-") { e.Handled = true; return; } }
+            if (double.TryParse(obj.Text.Remove(obj.SelectionStart, obj.SelectionLength) + ev.Text, out result) == false) { if(ev.Text != "-") { e.Handled = true; return; } }
         }
 
         private void WaveShiftValue_KeyUp(object sender, KeyEventArgs e)
@@ -355,8 +355,8 @@ namespace Zenmedex.WND_FunctionGen.User_Controls
             string txt = obj.Text;
             if (obj.SelectedText != "") { txt = txt.Remove(obj.SelectionStart, obj.SelectionLength); }
             
-            double result = 0;
-            if (double.TryParse(txt + ev.Text, out result) == false) { e.Handled = true; return; }
+            int result = 0;
+            if (int.TryParse(txt + ev.Text, out result) == false) { e.Handled = true; return; }
             if (result < 1 || result > 4) { e.Handled = true; return; }
         }
 
@@ -383,7 +383,7 @@ namespace Zenmedex.WND_FunctionGen.User_Controls
 
         private void ColourPickerWaveform_MouseLeave(object sender, MouseEventArgs e)
         {
-            Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
 
         private void ColourPickerWaveform_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<Color?> e)

@@ -172,7 +172,7 @@ namespace Zenmedex.WND_PreviewPlayback.UserControls
             var rectangle = (Rectangle)sender;
             rectangle.Stroke = Brushes.Transparent;
             if (_currentDragAction == DragType.None)
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
         }
 
         private void rectangle_MouseLeftButtonUp(object sender, MouseEventArgs e)
@@ -196,6 +196,7 @@ namespace Zenmedex.WND_PreviewPlayback.UserControls
                 else
                 {
                     _copyNodeFirstSelected = true;
+                    _selectedFittingNode = node;
                 }
             }
             else
@@ -309,7 +310,7 @@ namespace Zenmedex.WND_PreviewPlayback.UserControls
         {
             var image = (Image)sender;
             if (_currentDragAction == DragType.None)
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
         }
 
         private void BackgroundImage_MouseLeftButtonUp(object sender, MouseEventArgs e)
@@ -333,6 +334,7 @@ namespace Zenmedex.WND_PreviewPlayback.UserControls
                 else
                 {
                     _copyNodeFirstSelected = true;
+                    _selectedFittingNode = node;
                 }
             }
             else
@@ -395,14 +397,14 @@ namespace Zenmedex.WND_PreviewPlayback.UserControls
         private void cvs_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             _currentDragAction = DragType.None;
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
 
         }
 
         private void cvs_MouseLeave(object sender, MouseEventArgs e)
         {
             _currentDragAction = DragType.None;
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
     }
 }
