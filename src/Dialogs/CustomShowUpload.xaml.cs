@@ -89,7 +89,7 @@ namespace Zenmedex.Dialogs
                 string ftpError = ftpClient.upload(_VM.ShowDir + "\\temp\\", sTempShowFileName);
                 if (ftpError != null)
                 {
-                    Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+                    Mouse.OverrideCursor = null;
                     InfoMessage.Show("FTP:" + ftpError, "Error");
                     return;
                 }
@@ -112,7 +112,7 @@ namespace Zenmedex.Dialogs
                 string ftpError = ftpClient.upload(_VM.ShowDir + "\\", sShowFileName);
                 if (ftpError != null)
                 {
-                    Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+                    Mouse.OverrideCursor = null;
                     InfoMessage.Show("FTP:" + ftpError, "Error");
                     return;
                 }
@@ -123,7 +123,8 @@ namespace Zenmedex.Dialogs
                 _VM.ArbiterStoredShows.Add(finfo);
                 InfoMessage.Show("Show uploaded!", "Info");
             }
-            Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+            Mouse.OverrideCursor = null;
+            lb_ExtShowsUploadLib_SelectionChanged(null, null); //the uploaded ID is now in use: work out the next free one
         }
 
         //shows stored on arbiter must have a unique ID

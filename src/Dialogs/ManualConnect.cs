@@ -33,7 +33,7 @@ namespace Zenmedex.Dialogs
                 pinger = new Ping();
                 PingReply reply = pinger.Send(nameOrAddress);
                 pingable = reply.Status == IPStatus.Success;
-                ip = reply.Address;
+                if (pingable) { ip = reply.Address; }
             }
             catch (PingException) {
                 // Discard PingExceptions and return false;

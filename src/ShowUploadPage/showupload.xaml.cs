@@ -28,6 +28,7 @@ namespace Zenmedex.ShowUploadPage
     public partial class ShowUpload : Page
 	{
         private ViewModel VM;
+        private Thread showNameReader; //the reader thread of the latest refresh: only it adds its shows to the list
         public ShowUpload()
         {
             InitializeComponent();
@@ -61,6 +62,7 @@ namespace Zenmedex.ShowUploadPage
             //RESET THE UI
             AribiterFileLoadingdisplay.Visibility = Visibility.Visible;
             GlobalSettings.viewModel.ArbiterFileList.Clear();
+            showNameReader = null;
 
             string ip = GlobalSettings.ConnectedDevice.ipAddress.ToString() ;
 
@@ -106,17 +108,31 @@ namespace Zenmedex.ShowUploadPage
                     ids.Sort();
 
                     //start A Thread to open the shows and read the
-                    Thread t1 = new Thread(() => { readShowNames(ids); });
+                    Thread t1 = new Thread(() =>
+                    {
+                        try { readShowNames(ids); }
+                        catch (Exception ex) //a failed or bad reply: tell the user and stop loading
+                        {
+                            this.Dispatcher.BeginInvoke(new Action(() =>
+                            {
+                                AribiterFileLoadingdisplay.Visibility = Visibility.Collapsed;
+                                InfoMessage.Show("Show names:" + ex.Message, "Error", false);
+                            }));
+                        }
+                    });
+                    showNameReader = t1;
                     t1.Start();
             }
             catch (WebException webEx)
             {
                 InfoMessage.Show("FTP:" + webEx.Message, "Error", false);
+                AribiterFileLoadingdisplay.Visibility = Visibility.Collapsed;
             }
         }
 
         public void readShowNames(List<int> ids)
         {
+            Thread reader = Thread.CurrentThread;
             foreach (int id in ids)
             {
 
@@ -130,6 +146,8 @@ namespace Zenmedex.ShowUploadPage
                 HttpWebResponse? response = (HttpWebResponse?)httpRequest.GetResponse();
                 StreamReader sr = new StreamReader(response.GetResponseStream());
                 string data = sr.ReadToEnd();
+                sr.Close();
+                response.Close();
 
 
 
@@ -150,7 +168,8 @@ namespace Zenmedex.ShowUploadPage
 
                 this.Dispatcher.BeginInvoke(new Action(() => 
                                 {
-                                    VM.ArbiterFileList.Add(show);
+                                    if (reader == showNameReader)
+                                        VM.ArbiterFileList.Add(show);
                                 } ));
             }
 
@@ -252,7 +271,7 @@ namespace Zenmedex.ShowUploadPage
                 string results = cgi.MakeCGICall("Status.cgi", varnames, vars);
             
                 //restore the cursor 
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
 
 
                 if (results.Split(':')[10] != "0")

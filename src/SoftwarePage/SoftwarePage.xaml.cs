@@ -29,9 +29,8 @@ namespace Zenmedex.SoftwarePage
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(res);
             XmlNodeList versionNumbers = doc.GetElementsByTagName("DATA");
-            if (versionNumbers.Count == 0) return;
-
-            txtbox_firmwareVersion.Text = versionNumbers[0].InnerText;
+            if (versionNumbers.Count > 0)
+                txtbox_firmwareVersion.Text = versionNumbers[0].InnerText;
 
             txblk_instructions.Text = "To flash new Firmware to the arbiter; \n WARNING! Do not power off device when flashing - Flashing is signifyed with \"Flashing...\" on the display\n 1. Make sure connection is active to the Arbiter.\n 2. locate the firmware binary \n 3. Locate the firmware info\n 4. Press Upload to transfer firmware to Arbiter's SD card.\n 5. Press Reboot To start the firmware update process. \n 6. Wait 5 min for arbiter to perfom its update and attempt to reconnect\n Note: if Arbiter debug display is visable the seqence should be as follows \"Bootloader\" -> \"Flashing...\" -> \"Loading App\"";
         }
