@@ -67,12 +67,12 @@ namespace Zenmedex
             if (Directory.Exists(fitLibPath))
             {
                 //read filenames of all fittings
-                string[] fileNames = Directory.GetFiles(fitLibPath);
+                string[] fileNames = Directory.GetFiles(fitLibPath, "*.512Fit");
                 for (int i = 0; i < fileNames.Length; i++)
                 {
                     string[] splitS = fileNames[i].Split('\\');
                     string fileName = splitS[splitS.Length - 1];
-                    fileName = fileName.Split('.')[0];
+                    fileName = Path.GetFileNameWithoutExtension(fileName);
                     MI = new MenuItem();
                     MI.Header = fileName;
                     MI.Click += AddFittingToItemList;
@@ -358,6 +358,8 @@ namespace Zenmedex
         private void tb_DMXStart_KeyUp(object _sender, KeyEventArgs e)
         {
             //Fast up and down changes via up and down key
+            if (VM.Sel_Fitting == null)
+                return;
             if (e.Key == Key.Up && VM.Sel_Fitting.DMXStart < 512)
             {
                 VM.Sel_Fitting.DMXStart++;

@@ -90,7 +90,7 @@ namespace Zenmedex.UserControls
                     }
                     transform.X = (currentPosition.X - mousePosition.X);
                     transform.Y = (currentPosition.Y - mousePosition.Y);
-                    if (prevX > 0) {
+                    if (prevX != 0 || prevY != 0) {
                         transform.X += prevX;
                         transform.Y += prevY; 
                         }

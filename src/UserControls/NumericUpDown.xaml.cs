@@ -53,8 +53,9 @@ namespace Zenmedex.UserControls
         private void txtNum_TextChanged(object sender, TextCompositionEventArgs e)
         {
             if (txtNum == null) { return; }
-            if (Double.TryParse(txtNum.Text, out _numValue))
+            if (Double.TryParse(txtNum.Text, out double newValue))
             {
+                _numValue = newValue;
                 txtNum.Text = _numValue.ToString();
                 return;
             }

@@ -133,6 +133,7 @@ namespace Zenmedex.UserControls
                     System.Windows.Threading.DispatcherPriority.Background,
                     new Action(() => SelBlock(block.UID)));
                     SelectionChanged?.Invoke(block.UID, e);
+                    break;
                 }
             }
 

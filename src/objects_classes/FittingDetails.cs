@@ -3,6 +3,7 @@ using Zenmedex;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Security;
 using System.Xml;
 
 namespace Zenmedex.objects_classes
@@ -90,7 +91,7 @@ namespace Zenmedex.objects_classes
                     {
                         ChannelNameInfo ch = new ChannelNameInfo();
                         ch.Name = node.ChildNodes[i].InnerText;
-                        ch.ID = i.ToString();
+                        ch.ID = (i + 1).ToString();
                         ChannelNameList.Add(ch);
                     }
                 }
@@ -141,17 +142,17 @@ namespace Zenmedex.objects_classes
                 //Dummy Files....
                 xmlcode = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>\n" +
                           "<FittingDef>\n" +
-                            "<Name>" + this.Name + "</Name>" +
-                            "<Manufacture>" + this.Manufacturer + "</Manufacture>" +
+                            "<Name>" + SecurityElement.Escape(this.Name) + "</Name>" +
+                            "<Manufacture>" + SecurityElement.Escape(this.Manufacturer) + "</Manufacture>" +
                             "<dmxFootprint>" + this.DMXFootprint + "</dmxFootprint>" +
-                            "<channelConfig>" + ChConfig + "</channelConfig>" +
-                            "<FittingType>" + fittingType + "</FittingType>" +
+                            "<channelConfig>" + SecurityElement.Escape(ChConfig) + "</channelConfig>" +
+                            "<FittingType>" + SecurityElement.Escape(fittingType) + "</FittingType>" +
                             "<CIE><RED-X>0</RED-X><RED-Y>0</RED-Y><RED-LUX>0</RED-LUX><GREEN-X>0</GREEN-X><GREEN-Y>0</GREEN-Y><GREEN-LUX>0</GREEN-LUX><BLUE-X>0</BLUE-X><BLUE-Y>0</BLUE-Y><BLUE-LUX>0</BLUE-LUX><WHITE-X>0</WHITE-X><WHITE-Y>0</WHITE-Y><WHITE-LUX>0</WHITE-LUX><CCT-WARM>0</CCT-WARM><CCT-COOL>0</CCT-COOL></CIE>" +
                             "<ChannelNames>";
 
                 if (ChannelNameList != null)
                     foreach (ChannelNameInfo name in ChannelNameList)
-                        xmlcode += "<ch>" + name.Name + "</ch>";
+                        xmlcode += "<ch>" + SecurityElement.Escape(name.Name) + "</ch>";
 
                 xmlcode += "</ChannelNames>" +
                     "</FittingDef>\n";
@@ -160,11 +161,11 @@ namespace Zenmedex.objects_classes
             {
                 xmlcode = "<?xml version=\"1.0\" encoding=\"utf-8\" ?>\n" +
                         "<FittingDef>\n" +
-                          "<Name>" + this.Name + "</Name>" +
-                          "<Manufacturer>" + this.Manufacturer + "</Manufacturer>" +
+                          "<Name>" + SecurityElement.Escape(this.Name) + "</Name>" +
+                          "<Manufacturer>" + SecurityElement.Escape(this.Manufacturer) + "</Manufacturer>" +
                           "<dmxFootprint>" + this.DMXFootprint + "</dmxFootprint>" +
-                          "<channelConfig>" + ChConfig + "</channelConfig>" +
-                          "<FittingType>" + fittingType + "</FittingType>" +
+                          "<channelConfig>" + SecurityElement.Escape(ChConfig) + "</channelConfig>" +
+                          "<FittingType>" + SecurityElement.Escape(fittingType) + "</FittingType>" +
                           "<CIE>" +
                           "<RED-X>" + ColorSettings.RED_X + "</RED-X>" +
                           "<RED-Y>" + ColorSettings.RED_Y + "</RED-Y>" +
@@ -185,7 +186,7 @@ namespace Zenmedex.objects_classes
 
                 if (ChannelNameList != null)
                     foreach (ChannelNameInfo name in ChannelNameList)
-                        xmlcode += "<ch>" + name.Name + "</ch>";
+                        xmlcode += "<ch>" + SecurityElement.Escape(name.Name) + "</ch>";
 
                 xmlcode += "</ChannelNames>" +
                     "</FittingDef>\n";

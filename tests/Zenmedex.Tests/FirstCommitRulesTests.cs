@@ -28,6 +28,19 @@ namespace Zenmedex.Tests
         }
 
         [Fact]
+        public void Fitting_WithAmpersandAndBracketsInItsNames_SavesAndLoadsBack()
+        {
+            FittingDetails fitting = new FittingDetails(3) { Name = "Spot <A&B>", Manufacturer = "Smith & Co" };
+            fitting.ChannelNameList[0].Name = "R&D <1>";
+
+            FittingDetails loaded = new FittingDetails(fitting.FittingToXMLDoc(), 7);
+
+            Assert.Equal("Spot <A&B>", loaded.Name);
+            Assert.Equal("Smith & Co", loaded.Manufacturer);
+            Assert.Equal("R&D <1>", loaded.ChannelNameList[0].Name);
+        }
+
+        [Fact]
         public void ChangingDMXFootprint_TrimsOrExtendsChannelNameList()
         {
             FittingDetails fitting = new FittingDetails(1);
