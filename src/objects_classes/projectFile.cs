@@ -194,7 +194,7 @@ namespace Zenmedex.objects_classes
                         {
                             ChannelNameInfo n = new ChannelNameInfo();
                             n.Name = ch.InnerText;
-                            n.ID = k.ToString();
+                            n.ID = (k + 1).ToString();
 
                             temp.ChannelNameList.Add(n);
                             k++;

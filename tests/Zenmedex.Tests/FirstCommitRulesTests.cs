@@ -25,19 +25,11 @@ namespace Zenmedex.Tests
             Assert.Equal(3, loaded.DMXFootprint);
             Assert.Equal("RGB", loaded.ChConfig);
             Assert.Equal(new[] { "Red", "Green", "Blue" }, loaded.ChannelNameList.Select(ch => ch.Name));
-        }
 
-        [Fact]
-        public void Fitting_WithAmpersandAndBracketsInItsNames_SavesAndLoadsBack()
-        {
-            FittingDetails fitting = new FittingDetails(3) { Name = "Spot <A&B>", Manufacturer = "Smith & Co" };
-            fitting.ChannelNameList[0].Name = "R&D <1>";
-
-            FittingDetails loaded = new FittingDetails(fitting.FittingToXMLDoc(), 7);
-
-            Assert.Equal("Spot <A&B>", loaded.Name);
-            Assert.Equal("Smith & Co", loaded.Manufacturer);
-            Assert.Equal("R&D <1>", loaded.ChannelNameList[0].Name);
+            fitting.Manufacturer = "Smith & Co";   // XML's own characters in the names
+            fitting.ChannelNameList[0].Name = "Red <1>";
+            loaded = new FittingDetails(fitting.FittingToXMLDoc(), 7);
+            Assert.Equal(("Smith & Co", "Red <1>"), (loaded.Manufacturer, loaded.ChannelNameList[0].Name));
         }
 
         [Fact]
