@@ -40,12 +40,12 @@ namespace Zenmedex
 
             cb_DMXuniverse.SelectedIndex = 0;
 
-            foreach (FittingDetails FiDe in VM.List_Fittings)
+            foreach (FittingDetails fd in VM.List_Fittings)
             {
-                if (FiDe.DMXUniverse == 1)
-                    DMXGrid1.AddBlock(FiDe.DMXStart, FiDe.DMXFootprint, FiDe.UID);
+                if (fd.DMXUniverse == 1)
+                    DMXGrid1.AddBlock(fd.DMXStart, fd.DMXFootprint, fd.UID);
                 else
-                    DMXGrid2.AddBlock(FiDe.DMXStart, FiDe.DMXFootprint, FiDe.UID);
+                    DMXGrid2.AddBlock(fd.DMXStart, fd.DMXFootprint, fd.UID);
             }
             if (VM.List_Fittings.Count > 0)
                 LSTBX_FittingsList.SelectedIndex = 0;
@@ -95,10 +95,10 @@ namespace Zenmedex
         {
             int uid = GetUID();
             var _sender = (MenuItem)sender;
-            var _tag = ((MenuItem)sender).Header;
+            var header = ((MenuItem)sender).Header;
             FittingDetails newFitting = null;
 
-            if (_tag.ToString() == "New") //brand new fitting, lib entry doesnt exist
+            if (header.ToString() == "New") //brand new fitting, lib entry doesnt exist
             {
                 newFitting = new FittingDetails(uid);
             }
@@ -109,7 +109,7 @@ namespace Zenmedex
                 //get the path of our AppData
                 string P = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
                 //build the path to the wanted fitting in the fitting library
-                P = P + ("\\Soldalin Technologies Australia\\Zenmedex\\Fitting Library\\" + _tag.ToString() + ".512Fit");
+                P = P + ("\\Soldalin Technologies Australia\\Zenmedex\\Fitting Library\\" + header.ToString() + ".512Fit");
                 fittingXMLdoc.Load(P);
                 newFitting = new FittingDetails(fittingXMLdoc, uid);
             }

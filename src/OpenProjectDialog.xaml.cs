@@ -17,7 +17,7 @@ namespace Zenmedex
         {
             this.projectOpenedSuccess = false;
             this.InitializeComponent();
-            Button_Click(this, new RoutedEventArgs());
+            btn_browse_Click(this, new RoutedEventArgs());
         }
 
         private void btn_openproject_Click(object sender, RoutedEventArgs e)
@@ -42,7 +42,7 @@ namespace Zenmedex
             this.Close();
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void btn_browse_Click(object sender, RoutedEventArgs e)
         {
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
             openFileDialog.Filter = "Project Files|*.512Proj";

@@ -99,9 +99,9 @@ namespace Zenmedex
 
         public void setChToolTip(string name)
         {
-            System.Windows.Controls.ToolTip consoleToolTip = new System.Windows.Controls.ToolTip();
-            consoleToolTip.Content = name;
-            txt_ChName.ToolTip = consoleToolTip;
+            System.Windows.Controls.ToolTip toolTip = new System.Windows.Controls.ToolTip();
+            toolTip.Content = name;
+            txt_ChName.ToolTip = toolTip;
         }
 
 

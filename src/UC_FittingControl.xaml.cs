@@ -149,14 +149,14 @@ namespace Zenmedex
             {
                 string chname = "";
                 if(cnt < ChNames.Count) chname += ChNames[cnt];
-                UC_DMXchSlider thing = new UC_DMXchSlider(DMXstart + cnt, cnt, chname);
+                UC_DMXchSlider slider = new UC_DMXchSlider(DMXstart + cnt, cnt, chname);
 
                 string tooltip = "DMX:" + (DMXstart + cnt).ToString() + "\n Universe:" + fittingDetails.DMXUniverse.ToString();
-                thing.setChToolTip(tooltip);
-                thing.DMXSliderChanged += slider_DMX_ValChanged;
-                sliders.Add(thing);
-                widthSum += thing.Width;
-                sp_ChannelSliders.Children.Add(thing);
+                slider.setChToolTip(tooltip);
+                slider.DMXSliderChanged += slider_DMX_ValChanged;
+                sliders.Add(slider);
+                widthSum += slider.Width;
+                sp_ChannelSliders.Children.Add(slider);
             }
             if (widthSum > 250)
             {

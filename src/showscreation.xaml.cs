@@ -89,13 +89,13 @@ namespace Zenmedex
                 uC_FittingControls = null;
                 uC_FittingControls = new ObservableCollection<UC_FittingControl>();
 
-                int dmxstart, footprintstart, dmxend, footprintend, numFX;
+                int dmxstart, footprintstart, dmxend, footprintend, numDisabled;
                 dmxstart = 1024;
                 footprintstart = 0;
 
                 dmxend = 1024;
                 footprintend = 0;
-                numFX = 0;
+                numDisabled = 0;
 
                 List<FittingDetails> sortedFittingList = VM.List_Fittings
                     .OrderBy(o => o.DMXUniverse)
@@ -156,7 +156,7 @@ namespace Zenmedex
                         }
                         else
                         {
-                            numFX++;
+                            numDisabled++;
                         }
                         currShow.DmxStart = dmxend;
                         currShow.DmxFootprint = footprintend - dmxend;
@@ -177,7 +177,7 @@ namespace Zenmedex
 
 
                 //iterate through all fittings if all are disabled clear display
-                if (VM.List_Fittings.Count == numFX)
+                if (VM.List_Fittings.Count == numDisabled)
                 {
                     dmxend = -1;
                     footprintend = -1;
@@ -418,9 +418,9 @@ namespace Zenmedex
                 itemIter++;
             }
             int stepIdx = 0;
-            foreach (ShowStep step2 in VM.List_Sel_Show.showSteps)
+            foreach (ShowStep step in VM.List_Sel_Show.showSteps)
             {
-                step2.setStepIdx(stepIdx);
+                step.setStepIdx(stepIdx);
                 stepIdx++;
             }
             lstbx_steps.Items.Refresh();
@@ -502,9 +502,9 @@ namespace Zenmedex
 
             //reset the ids
             int stepIdx = 0;
-            foreach (ShowStep step2 in VM.List_Sel_Show.showSteps)
+            foreach (ShowStep step in VM.List_Sel_Show.showSteps)
             {
-                step2.setStepIdx(stepIdx);
+                step.setStepIdx(stepIdx);
                 stepIdx++;
             }
             lstbx_steps.Items.Refresh();
@@ -527,9 +527,9 @@ namespace Zenmedex
 
             //reset the ids
             int stepIdx = 0;
-            foreach (ShowStep step2 in VM.List_Sel_Show.showSteps)
+            foreach (ShowStep step in VM.List_Sel_Show.showSteps)
             {
-                step2.setStepIdx(stepIdx);
+                step.setStepIdx(stepIdx);
                 stepIdx++;
             }
             lstbx_steps.Items.Refresh();
@@ -798,9 +798,9 @@ namespace Zenmedex
 
             //reset the ids
             int stepIdx = 0;
-            foreach (ShowStep step2 in VM.List_Sel_Show.showSteps)
+            foreach (ShowStep step in VM.List_Sel_Show.showSteps)
             {
-                step2.setStepIdx(stepIdx);
+                step.setStepIdx(stepIdx);
                 stepIdx++;
             }
             lstbx_steps.Items.Refresh();
@@ -963,30 +963,30 @@ namespace Zenmedex
         #endregion
 
         #region Helper Functions
-        private void EnableStepMenuBtns(bool bl)
+        private void EnableStepMenuBtns(bool enable)
         {
-            mi_newStep.IsEnabled = bl;
-            mi_cpyStep.IsEnabled = bl;
-            mi_delStep.IsEnabled = bl;
-            mi_ShiftUpStep.IsEnabled = bl;
-            mi_ShiftDownStep.IsEnabled = bl;
+            mi_newStep.IsEnabled = enable;
+            mi_cpyStep.IsEnabled = enable;
+            mi_delStep.IsEnabled = enable;
+            mi_ShiftUpStep.IsEnabled = enable;
+            mi_ShiftDownStep.IsEnabled = enable;
         }
 
-        private void EnableShowDetailFields(bool bl)
+        private void EnableShowDetailFields(bool enable)
         {
-            tb_showName.IsEnabled = bl;
-            tb_showID.IsEnabled = bl;
-            cb_showType.IsEnabled = bl;
-            cb_showPriority.IsEnabled = bl;
-            btnRefresh.IsEnabled = bl;
+            tb_showName.IsEnabled = enable;
+            tb_showID.IsEnabled = enable;
+            cb_showType.IsEnabled = enable;
+            cb_showPriority.IsEnabled = enable;
+            btnRefresh.IsEnabled = enable;
         }
 
-        private void EnableStepDetailsFields(bool bl)
+        private void EnableStepDetailsFields(bool enable)
         {
-            tb_stepName.IsEnabled = bl;
-            tb_holdTime.IsEnabled = bl;
-            tb_fadeTime.IsEnabled = bl;
-            btn_setStepVals.IsEnabled = bl;
+            tb_stepName.IsEnabled = enable;
+            tb_holdTime.IsEnabled = enable;
+            tb_fadeTime.IsEnabled = enable;
+            btn_setStepVals.IsEnabled = enable;
         }
 
         private int calc_NewMemoryUsage()
@@ -1040,13 +1040,13 @@ namespace Zenmedex
             {
                 return;
             }
-            int dmxstart, footprintstart, dmxend, footprintend, numFX;
+            int dmxstart, footprintstart, dmxend, footprintend, numDisabled;
             dmxstart = 1024;
             footprintstart = 0;
 
             dmxend = 1024;
             footprintend = 0;
-            numFX = 0;
+            numDisabled = 0;
             foreach (FittingDetails fd in VM.List_Fittings)
             {
                 if (fd.isEnabled)
@@ -1076,10 +1076,10 @@ namespace Zenmedex
                 }
                 else
                 {
-                    numFX++;
+                    numDisabled++;
                 }
             }
-            if (VM.List_Fittings.Count == numFX)
+            if (VM.List_Fittings.Count == numDisabled)
             {
                 SetDmxBounds_DisplayTxt(-1, -1);
                 show.DmxStart = 0;

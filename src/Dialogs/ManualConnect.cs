@@ -98,18 +98,18 @@ namespace Zenmedex.Dialogs
         ///     Prevent invalid characters from being written to the Device Name field
         /// </summary>
         private void tb_DeviceName_PreviewTextInput(object sender, TextCompositionEventArgs e) {
-            bool prohibit = true;
+            bool allow = true;
 
             // Only allow AlphaNumeric, Whitespace & Comma Characters
             System.Text.RegularExpressions.Regex regex = new("^[a-zA-Z0-9\\s,]*$");
             if (!regex.IsMatch(e.Text))
-                prohibit = false;
+                allow = false;
 
             // Don't allow more than 10 characters to be written in Name field
             if (tb_DeviceName.Text.Length > 9)
-                prohibit = false;
+                allow = false;
 
-            if (!prohibit)
+            if (!allow)
                 e.Handled = true;
         }
 
@@ -127,17 +127,17 @@ namespace Zenmedex.Dialogs
         ///     Prevent invalid characters from being written to the IPAddress field
         /// </summary>
         private void tb_IPAddress_PreviewTextInput(object sender, TextCompositionEventArgs e) {
-            bool prohibit = true;
+            bool allow = true;
 
             // Only allow "." and Numeric Characters
             System.Text.RegularExpressions.Regex regex = new("^[0-9.]*$");
             if (!regex.IsMatch(e.Text))
-                prohibit = false;
+                allow = false;
             // Don't allow more than 15 characters to be written in IPAddress field
             if (tb_IPAddress.Text.Length > 14)
-                prohibit = false;
+                allow = false;
 
-            if (!prohibit)
+            if (!allow)
                 e.Handled = true;
         }
     }// ManualConnect class

@@ -67,10 +67,10 @@ namespace Zenmedex.UserControls
             {
                 isDragging = false;
                 var draggableControl = sender as UserControl;
-                var TransformGroup = draggableControl.RenderTransform as TranslateTransform;
-                if(TransformGroup != null) {
-                    prevX = TransformGroup.X;
-                    prevY = TransformGroup.Y;
+                var transform = draggableControl.RenderTransform as TranslateTransform;
+                if(transform != null) {
+                    prevX = transform.X;
+                    prevY = transform.Y;
                 }
                 draggableControl.ReleaseMouseCapture();
             }

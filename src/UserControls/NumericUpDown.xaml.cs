@@ -50,7 +50,7 @@ namespace Zenmedex.UserControls
 
         }
 
-        private void txtNum_TextChanged(object sender, TextCompositionEventArgs e)
+        private void txtNum_TextInput(object sender, TextCompositionEventArgs e)
         {
             if (txtNum == null) { return; }
             if (Double.TryParse(txtNum.Text, out double newValue))

@@ -56,11 +56,11 @@ namespace Zenmedex.objects_classes
             {
                 ProjectXMLDoc = ProjectFileSecurity.Decrypt(ProjectXMLDoc);
 
-                projectOpen_DetailsToXML();
-                projectOpen_FittingsToXML();
-                projectOpen_ShowsToXML();
-                projectOpen_FittingMapNodesToXML();
-                projectOpen_FittingMapImageToXML();
+                projectOpen_DetailsFromXML();
+                projectOpen_FittingsFromXML();
+                projectOpen_ShowsFromXML();
+                projectOpen_FittingMapNodesFromXML();
+                projectOpen_FittingMapImageFromXML();
             }
             catch (Exception e) when (e is ProjectFileErrorException || e is FormatException || e is OverflowException)
             {
@@ -138,7 +138,7 @@ namespace Zenmedex.objects_classes
             }
         }
 
-        private void projectOpen_DetailsToXML()
+        private void projectOpen_DetailsFromXML()
         {
             try
             {
@@ -161,7 +161,7 @@ namespace Zenmedex.objects_classes
             }
         }
 
-        private void projectOpen_FittingsToXML()
+        private void projectOpen_FittingsFromXML()
         {
             try
             {
@@ -211,7 +211,7 @@ namespace Zenmedex.objects_classes
             }
         }
 
-        private void projectOpen_ShowsToXML()
+        private void projectOpen_ShowsFromXML()
         {
             try
             {
@@ -287,7 +287,7 @@ namespace Zenmedex.objects_classes
             }
         }
 
-        private void projectOpen_FittingMapNodesToXML()
+        private void projectOpen_FittingMapNodesFromXML()
         {
             try
             {
@@ -316,7 +316,7 @@ namespace Zenmedex.objects_classes
             }
         }
 
-        private void projectOpen_FittingMapImageToXML()
+        private void projectOpen_FittingMapImageFromXML()
         {
             try
             {

@@ -63,16 +63,16 @@ namespace Zenmedex.WND_PreviewPlayback.UserControls
                 GlobalSettings.PP_VM.fittingNodes.Add(node);
             }
 
-            foreach (objects_classes.MapNode MapNode in GlobalSettings.projectFile.fittingMapNodes)
+            foreach (objects_classes.MapNode mapNode in GlobalSettings.projectFile.fittingMapNodes)
             {
-                foreach (objects_classes.MapNode demoNode in GlobalSettings.PP_VM.fittingNodes)
+                foreach (objects_classes.MapNode fittingNode in GlobalSettings.PP_VM.fittingNodes)
                 {
-                    if (MapNode.UID == demoNode.UID)
+                    if (mapNode.UID == fittingNode.UID)
                     {
-                        demoNode.Width = MapNode.Width;
-                        demoNode.Height = MapNode.Height;
-                        demoNode.X = MapNode.X;
-                        demoNode.Y = MapNode.Y;
+                        fittingNode.Width = mapNode.Width;
+                        fittingNode.Height = mapNode.Height;
+                        fittingNode.X = mapNode.X;
+                        fittingNode.Y = mapNode.Y;
                     }
                 }
             }
@@ -110,11 +110,11 @@ namespace Zenmedex.WND_PreviewPlayback.UserControls
 
         public void SetFittingColour(int UID, Color color)
         {
-            foreach (objects_classes.MapNode MapNode in _VM.fittingNodes)
+            foreach (objects_classes.MapNode mapNode in _VM.fittingNodes)
             {
-                if (UID == MapNode.UID)
+                if (UID == mapNode.UID)
                 {
-                    MapNode.Colour = color;
+                    mapNode.Colour = color;
                 }
             }
         }
