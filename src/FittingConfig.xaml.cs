@@ -94,7 +94,6 @@ namespace Zenmedex
         private void AddFittingToItemList(object sender, RoutedEventArgs e)
         {
             int uid = GetUID();
-            var _sender = (MenuItem)sender;
             var header = ((MenuItem)sender).Header;
             FittingDetails newFitting = null;
 

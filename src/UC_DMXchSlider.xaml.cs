@@ -45,7 +45,7 @@ namespace Zenmedex
             for (int cnt = 0; cnt < 256; cnt++)
             {
                 DMXVAl_strings[cnt] = cnt.ToString();
-                DMXPercent_strings[cnt] = ((double)(cnt*100)/ 255.0).ToString("0.0") + "%";
+                DMXPercent_strings[cnt] = (cnt*100/ 255.0).ToString("0.0") + "%";
             }
 
         }
@@ -81,7 +81,7 @@ namespace Zenmedex
         private void sldr_chSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             Slider slider = sender as Slider;
-            _VM.SliderPercent = ((double)(slider.Value*100.0) / 255.0).ToString("0.0") +"%";
+            _VM.SliderPercent = (slider.Value*100.0 / 255.0).ToString("0.0") +"%";
             _VM.SliderDMXValue = slider.Value.ToString();
 
             if(DMXSliderChanged == null) return;

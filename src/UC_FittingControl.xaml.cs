@@ -189,7 +189,7 @@ namespace Zenmedex
                     R = (byte)slider_values[0],
                     G = (byte)slider_values[1],
                     B = (byte)slider_values[2],
-                    A = (byte)255
+                    A = 255
                 };
                 cp_rgbColourPicker.SelectedColorChanged += cp_rgbColourPicker_SelectedColorChanged;
             }
@@ -214,7 +214,7 @@ namespace Zenmedex
                     R = (byte)slider_values[0],
                     G = (byte)slider_values[1],
                     B = (byte)slider_values[2],
-                    A = (byte)255
+                    A = 255
                 };
                 cp_rgbColourPicker.SelectedColorChanged += cp_rgbColourPicker_SelectedColorChanged;
             }
@@ -222,8 +222,7 @@ namespace Zenmedex
 
         private void cp_rgbColourPicker_SelectedColorChanged(object sender, RoutedPropertyChangedEventArgs<Color?> e)
         {
-            Color color = new();
-            color =  (Color)cp_rgbColourPicker.SelectedColor;
+            Color color = (Color)cp_rgbColourPicker.SelectedColor;
             sliders[0].SetValue(color.R);
             sliders[1].SetValue(color.G);
             sliders[2].SetValue(color.B);
@@ -250,7 +249,7 @@ namespace Zenmedex
                 color.R = (byte)slider_values[0];
                 color.G = (byte)slider_values[1];
                 color.B = (byte)slider_values[2];
-                color.A = (byte)255;
+                color.A = 255;
                 cp_rgbColourPicker.SelectedColorChanged -= cp_rgbColourPicker_SelectedColorChanged;
                 cp_rgbColourPicker.SelectedColor = color;
                 cp_rgbColourPicker.SelectedColorChanged += cp_rgbColourPicker_SelectedColorChanged;

@@ -68,7 +68,6 @@ namespace Zenmedex
                         newshow.DmxFootprint += fitting.DMXFootprint;
                         newshow.EnableDisableFitting(fitting.UID, true, VM.List_Fittings.ToList());
                     }
-                    int newshowDmxFootprint = newshow.DmxFootprint;
 
                     ShowStep newStep = new ShowStep(newshow.DmxFootprint, 0);
                     newStep.setWait(1);
@@ -214,8 +213,7 @@ namespace Zenmedex
                     int currStepChWidth = uC_Fid.ChWidth;
                     for (int i = 0; i < currStepChWidth; i++)
                     {
-                        int Val = 0;
-                        Val = selStep.RawChVals[i + (4) + (currStepDmxStart - 1)];
+                        int Val = selStep.RawChVals[i + (4) + (currStepDmxStart - 1)];
                         uC_Fid.setSliderVals(i, Val);
                     }
                 }
@@ -280,7 +278,6 @@ namespace Zenmedex
 
 
             UpdateDMXBounds(newshow);
-            int newshowDmxFootprint = newshow.DmxFootprint;
 
             ShowStep newStep = new ShowStep(newshow.DmxFootprint, 0);
             newStep.setFade(1);
@@ -550,8 +547,7 @@ namespace Zenmedex
             foreach (UC_FittingControl uC_Fid in uC_FittingControls)
             {
                 uC_Fid.setSliderVals(VM.List_Sel_ShowStep.RawChVals);
-                bool bl = IsUserVisible(uC_Fid, grd_main);
-                if (bl)
+                if (IsUserVisible(uC_Fid, grd_main))
                 {
                     uC_Fid.Hide(false);
                 }
@@ -993,7 +989,7 @@ namespace Zenmedex
         {
             const int chnlsPerBlock = 16;
             int chnlNeeded = VM.list_Shows[VM.List_Shows_selIdx].DmxFootprint;
-            int memNeeded = (int)(chnlNeeded / chnlsPerBlock);
+            int memNeeded = chnlNeeded / chnlsPerBlock;
             if (chnlNeeded % chnlsPerBlock != 0)
             {
                 memNeeded++;
@@ -1109,7 +1105,7 @@ namespace Zenmedex
             {
                 return 1500;
             }
-            num = (int)Math.Round((double)num / 0.025) * 0.025;
+            num = (int)Math.Round(num / 0.025) * 0.025;
             return num;
         }
         #endregion

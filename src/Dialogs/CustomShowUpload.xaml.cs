@@ -47,7 +47,7 @@ namespace Zenmedex.Dialogs
             string folderDir;
             using (var fbd = new FolderBrowserDialog())
             {
-                DialogResult result = fbd.ShowDialog();
+                fbd.ShowDialog();
                 folderDir = fbd.SelectedPath;
             }
             if (folderDir == "")

@@ -137,7 +137,7 @@ namespace Zenmedex.ShowUploadPage
             {
 
                 //CreateHttp Requerst
-                HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create("http://" + GlobalSettings.ConnectedDevice.ipAddress.ToString() + "/queryShowName.cgi?a=" + id.ToString() +  "&t=" + GlobalSettings.LastAuthToken.ToString()  );
+                HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create("http://" + GlobalSettings.ConnectedDevice.ipAddress.ToString() + "/queryShowName.cgi?a=" + id.ToString() +  "&t=" + GlobalSettings.LastAuthToken  );
                 httpRequest.Method = "GET";
                 httpRequest.KeepAlive = true;
                 httpRequest.Timeout = 200;

@@ -71,23 +71,23 @@ namespace Zenmedex.UserControls
                 {
                     if (ConnectionActive)
                     {
-                        this.Dispatcher.Invoke((Action)(() =>
+                        this.Dispatcher.Invoke(() =>
                         {
                             img_ConOK.Visibility = System.Windows.Visibility.Hidden;
                             img_ConNotOK.Visibility = System.Windows.Visibility.Visible;
                             ConnectionTimeout?.Invoke(this, e);
-                        }));
+                        });
                         ConnectionActive = false;
                     }
                     return;
                 }
                 else
                 {
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         img_ConOK.Visibility = System.Windows.Visibility.Visible;
                         img_ConNotOK.Visibility = System.Windows.Visibility.Hidden;
-                    }));
+                    });
                 }
 
                 

@@ -206,9 +206,6 @@ namespace Zenmedex.WND_FunctionGen
 
         private void MakeSquareWave()
         {
-            double freq = 1 / period_s;
-            double amp = (max - min) / 2;
-
             double val = 0;
 
             int Width = (int)Math.Round(length_s / sampleTime_s);
@@ -253,13 +250,7 @@ namespace Zenmedex.WND_FunctionGen
 
         private void MakeTriangleWave()
         {
-            double freq = 1 / period_s;
-            double amp = (max - min) / 2;
-
             double val = 0;
-
-            double min_ = min;
-            double max_ = max;
 
             double midPoint = (max - min);
 

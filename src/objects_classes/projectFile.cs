@@ -168,7 +168,6 @@ namespace Zenmedex.objects_classes
                 fittings.Clear();
                 XmlNodeList fittingList;
                 fittingList = ProjectXMLDoc.DocumentElement.SelectNodes("//ZenmedexProject/Fittings/Fitting");
-                int i = 0;
                 foreach (XmlNode node in fittingList)
                 {
                     int id = int.Parse(node.SelectNodes("UID")[0].InnerText);
@@ -201,7 +200,6 @@ namespace Zenmedex.objects_classes
                         }
                     }
 
-                    i++;
                     fittings.Add(temp);
                 }
             }
@@ -218,7 +216,6 @@ namespace Zenmedex.objects_classes
                 shows.Clear();
                 XmlNodeList showList;
                 showList = ProjectXMLDoc.DocumentElement.SelectNodes("//ZenmedexProject/shows/show");
-                int i = 0;
                 foreach (XmlNode node in showList)
                 {
                     Show temp = new Show
@@ -270,7 +267,6 @@ namespace Zenmedex.objects_classes
                     }
 
                     shows.Add(temp);
-                    i++;
                 }
             }
             catch (NullReferenceException e)
@@ -294,7 +290,6 @@ namespace Zenmedex.objects_classes
                 fittingMapNodes.Clear();
                 XmlNodeList mapList;
                 mapList = ProjectXMLDoc.DocumentElement.SelectNodes("//ZenmedexProject/FittingMap/Node");
-                int i = 0;
                 foreach (XmlNode node in mapList)
                 {
                     int id = int.Parse(node.SelectNodes("UID")[0].InnerText);
@@ -306,7 +301,6 @@ namespace Zenmedex.objects_classes
                         X = double.Parse(node.SelectNodes("X_loc")[0].InnerText),
                         Y = double.Parse(node.SelectNodes("Y_Loc")[0].InnerText),
                     };
-                    i++;
                     fittingMapNodes.Add(temp);
                 }
             }

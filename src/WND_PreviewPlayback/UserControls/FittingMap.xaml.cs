@@ -308,7 +308,6 @@ namespace Zenmedex.WND_PreviewPlayback.UserControls
 
         private void BackgroundImage_MouseLeave(object sender, MouseEventArgs e)
         {
-            var image = (Image)sender;
             if (_currentDragAction == DragType.None)
                 Mouse.OverrideCursor = null;
         }
