@@ -12,7 +12,7 @@ namespace Zenmedex.objects_classes
     {
         public string ProjectName = "";
         public string ProjectBrief = "";
-        public string ProjectVersion = "1.0";
+        public string ProjectVersion = GlobalSettings.ProjectVersion;
 
         public string ProjectDeviceLogin = "";
         public string ProjectDevicePassword = "";
@@ -46,7 +46,7 @@ namespace Zenmedex.objects_classes
             {
                 throw new ProjectFileErrorException("Project File Error");
             }
-            else if (tempxml.InnerText != "1.0")
+            else if (tempxml.InnerText != GlobalSettings.ProjectVersion)
             {
                 MessageBox.Show("Project File Not Compatable", "Error");
                 throw new ProjectFileErrorException("Project File not compatable:" + tempxml.InnerText);
@@ -100,7 +100,7 @@ namespace Zenmedex.objects_classes
                 + "<ZenmedexProject>\n"
                 + "<Project>\n"
                 + "<ProjectName>" + System.Security.SecurityElement.Escape(ProjectName) + "</ProjectName>"
-                + "<ProjectVersion>1.0</ProjectVersion>"
+                + "<ProjectVersion>" + GlobalSettings.ProjectVersion + "</ProjectVersion>"
                 + "<ProjectBrief></ProjectBrief>"
                 + "</Project>\n"
 
