@@ -5,7 +5,7 @@ using Zenmedex.objects_classes;
 
 namespace Zenmedex.Tests
 {
-    public class FirstCommitRulesTests
+    public class FittingAndStepRulesTests
     {
         [Fact]
         public void Fitting_SavedToTheLibraryAndLoadedBack_KeepsItsDetails()
